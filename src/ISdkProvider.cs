@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace EltaZa.LaunchMonitor
 {
-    interface ISdkProvider
+    public interface ISdkProvider
     {
         Task Initialize(string accountId, string accountKey);
         Task<IReadOnlyList<IDevice>> FindDevicesAsync();

@@ -1432,7 +1432,7 @@ namespace EltaZa.LaunchMonitor
             await SendCommand(sendPayload);
         }
 
-        internal class Point
+        internal class StatusPayload
         {
             public State state { get; set; }
             public bool newVideoAvailable { get; set; }

@@ -15,7 +15,7 @@ using System.Linq;
 
 namespace EltaZa.LaunchMonitor
 {
-    internal class SdkProvider : ISdkProvider
+    public class SdkProvider : ISdkProvider
     {
         private readonly string Protocol = "_launchMonitor._tcp.local.";
         private Dictionary<string, SdkDevice> _devices = new Dictionary<string, SdkDevice>();

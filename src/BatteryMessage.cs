@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class BatteryMessage : Message
+    {
+        public BatteryPayload payload { get; set; }
+    }
+}

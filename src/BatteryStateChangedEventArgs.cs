@@ -1,0 +1,9 @@
+using System;
+
+namespace EltaZa.LaunchMonitor
+{
+    public class BatteryStateChangedEventArgs : EventArgs
+    {
+        public BatteryState BatteryState { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class ClubMessage : Message
+    {
+        public ClubPayload payload { get; set; }
+    }
+}

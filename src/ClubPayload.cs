@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class ClubPayload
+    {
+        public Club club { get; set; }
+    }
+}

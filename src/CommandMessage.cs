@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class CommandMessage : Message
+    {
+        public CommandPayload payload { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class ConfigMessage : Message
+    {
+        public ConfigPayload payload { get; set; }
+    }
+}

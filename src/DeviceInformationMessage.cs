@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class DeviceInformationMessage : Message
+    {
+        public DeviceInformationPayload payload { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class EnvironmentMessage : Message
+    {
+        public EnvironmentPayload payload { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class HeartbeatMessage : Message
+    {
+        public HeartbeatPayload payload { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace EltaZa.LaunchMonitor
+{
+    public class NotAuthorizedException : Exception
+    {
+        public NotAuthorizedException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class SessionMessage : Message
+    {
+        public SessionPayload payload { get; set; }
+    }
+}

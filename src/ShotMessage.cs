@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class ShotMessage : Message
+    {
+        public ShotPayload payload { get; set; }
+    }
+}

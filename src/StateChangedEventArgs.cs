@@ -1,0 +1,9 @@
+using System;
+
+namespace EltaZa.LaunchMonitor
+{
+    public class StateChangedEventArgs : EventArgs
+    {
+        public State State { get; set; }
+    }
+}

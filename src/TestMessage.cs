@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class TestMessage : Message
+    {
+        public TestPayload payload { get; set; }
+    }
+}

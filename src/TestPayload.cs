@@ -1,0 +1,7 @@
+namespace EltaZa.LaunchMonitor
+{
+    internal class TestPayload
+    {
+        public string test { get; set; }
+    }
+}

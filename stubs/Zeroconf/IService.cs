@@ -1,0 +1,7 @@
+namespace Zeroconf
+{
+    public interface IService
+    {
+        int Port { get; }
+    }
+}

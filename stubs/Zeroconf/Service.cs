@@ -1,0 +1,7 @@
+namespace Zeroconf
+{
+    internal class Service : IService
+    {
+        public int Port { get; set; }
+    }
+}
