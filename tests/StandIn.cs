@@ -34,10 +34,12 @@ namespace EltaZa.LaunchMonitor.Tests
             return provider;
         }
 
-        internal static async Task<IDevice> Connected(string account = "all-groups")
+        internal static async Task<IDevice> Connected(string account = "all-groups", bool usb = false)
         {
-            var device = (await SignedIn(account)).UseDevice("fsg_1234");
-            await device.Connect();
+            var provider = await SignedIn(account);
+            provider.SetUsbDiscoveryIp("127.0.0.1");
+            var device = provider.UseDevice("fsg_1234");
+            await device.Connect(usb);
             await Until(() => device.State != State.Connected);
             return device;
         }

@@ -109,7 +109,7 @@ class Device
             switch ((string)message["messageType"])
             {
                 case "GetStatus":
-                    return [Status()];
+                    return [Status(_state)];
                 case "GetDeviceInformation":
                     return [Answer("DeviceInformation", new JsonObject
                     {
@@ -150,7 +150,7 @@ class Device
                     }
 
                     _state = (string)payload["powerState"] == "Sleep" ? "NotReady" : "Ready";
-                    return [Status()];
+                    return [Status(_state)];
                 case "GetHeartbeatConfig":
                     return [Heartbeat(null)];
                 case "Heartbeat":
@@ -170,7 +170,8 @@ class Device
 
     /// <summary>
     /// Takes one shot: keeps its point cloud and video, and sends every connected socket the ball in
-    /// flight, the shot data and the stage's data-ready status with the flags of what it holds.
+    /// flight, the shot data and the stage's data-ready status with the flags of what it holds. The
+    /// device then stands ready again, as GetStatus answers.
     /// </summary>
     public async Task<string> Shot(JsonObject shot)
     {
@@ -188,15 +189,8 @@ class Device
         var normalized = (string)shot["shotType"] == "Normalized";
         _shots[id] = new ShotData(points, video == null ? null : Convert.FromBase64String(video), (string)shot["timestamp"]);
 
-        JsonObject inFlight, ready;
-
-        lock (_lock)
-        {
-            _state = "BallInFlight";
-            inFlight = Status();
-            _state = (string)shot["shotType"] + "DataReady";
-            ready = Status(points != null && !normalized, points != null && normalized, video != null, protobuf);
-        }
+        var inFlight = Status("BallInFlight");
+        var ready = Status((string)shot["shotType"] + "DataReady", points != null && !normalized, points != null && normalized, video != null, protobuf);
 
         foreach (var (socket, sendLock) in _sockets)
         {
@@ -208,11 +202,11 @@ class Device
         return id;
     }
 
-    private JsonObject Status(bool pointCloud = false, bool normalizedPointCloud = false, bool video = false, bool protobuf = false)
+    private static JsonObject Status(string state, bool pointCloud = false, bool normalizedPointCloud = false, bool video = false, bool protobuf = false)
     {
         return Answer("Status", new JsonObject
         {
-            ["state"] = _state,
+            ["state"] = state,
             ["newVideoAvailable"] = video,
             ["newProtobufAvailable"] = protobuf,
             ["newPointCloudAvailable"] = pointCloud,
