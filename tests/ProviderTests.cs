@@ -1,4 +1,3 @@
-using EltaZa.LaunchMonitor;
 using Xunit;
 
 namespace EltaZa.LaunchMonitor.Tests

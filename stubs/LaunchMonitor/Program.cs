@@ -78,25 +78,23 @@ app.MapPost("/api/v1/authenticate", async (HttpRequest request) =>
 
 app.MapGet("/api/v1/shotPointCloud", (HttpContext context, string id) =>
 {
-    var shot = device.FindShot(id);
-
     if (!Authorized(context))
     {
         return Results.Unauthorized();
     }
 
+    var shot = device.FindShot(id);
     return shot?.Points == null ? Results.NotFound() : Results.Json(new { points = shot.Points, timestamp = shot.Timestamp });
 });
 
 app.MapGet("/api/v1/shotVideo", (HttpContext context, string id) =>
 {
-    var shot = device.FindShot(id);
-
     if (!Authorized(context))
     {
         return Results.Unauthorized();
     }
 
+    var shot = device.FindShot(id);
     return shot?.Video == null ? Results.NotFound() : Results.Bytes(shot.Video, "video/mp4");
 });
 

@@ -41,7 +41,7 @@ namespace Zeroconf
             foreach (var instance in instances)
             {
                 var srv = records.OfType<SRVRecord>().FirstOrDefault(r => r.Name == instance);
-                var address = records.OfType<ARecord>().FirstOrDefault(r => srv != null && r.Name == srv.Target);
+                var address = srv == null ? null : records.OfType<ARecord>().FirstOrDefault(r => r.Name == srv.Target);
 
                 if (srv == null || address == null)
                 {
