@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -43,6 +44,7 @@ namespace EltaZa.LaunchMonitor
         private string _shotId = "";
         private readonly object timeoutTimerLock = new object();
         private string _uriFormat = "wss://{0}";
+        private static readonly ConcurrentDictionary<string, bool> _deviceCertificateHosts = new ConcurrentDictionary<string, bool>();
 
         private Task _receive;
 
@@ -123,6 +125,12 @@ namespace EltaZa.LaunchMonitor
             }
         }
 
+        private static bool AcceptDeviceCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors policyErrors)
+        {
+            return policyErrors == SslPolicyErrors.None
+                || (sender is HttpWebRequest request && _deviceCertificateHosts.ContainsKey(request.RequestUri.Host));
+        }
+
         internal string ConnectUrl { get; set; }
         internal string DirectIpAddress { get; set; }
         internal string UsbIpAddress { get; set; }
@@ -131,15 +139,6 @@ namespace EltaZa.LaunchMonitor
 
         public async Task Connect(bool useUsbConnection = false, bool useDirectIPConnection = false)
         {
-            //Add certificate validation callback if using USB/DirectIP connection for Launch Monitor to ignore certificate errors
-            if (useUsbConnection || useDirectIPConnection)
-            {
-                ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, policyErrors) =>
-                {
-                    return true;
-                };
-            }
-
             string uriString;
 
             if (useUsbConnection)
@@ -167,6 +166,15 @@ namespace EltaZa.LaunchMonitor
             }
 
             var uri = new Uri(uriString);
+
+            //Accept the Launch Monitor's own certificate on a USB/DirectIP connection: for its address alone, through one callback
+            if (useUsbConnection || useDirectIPConnection)
+            {
+                _deviceCertificateHosts[uri.Host] = true;
+                ServicePointManager.ServerCertificateValidationCallback -= AcceptDeviceCertificate;
+                ServicePointManager.ServerCertificateValidationCallback += AcceptDeviceCertificate;
+            }
+
             var accessToken = string.Format("Bearer {0}", Authentication.AccessToken);
 
             if (_socket == null)
@@ -207,7 +215,9 @@ namespace EltaZa.LaunchMonitor
                     _receive = Receive();
 
                     _deviceInformationReceived.WaitOne(1000);
+                    var deviceInformationReceived = _deviceInformationReceived;
                     _deviceInformationReceived = null;
+                    deviceInformationReceived.Dispose();
                 }
                 catch (WebSocketException ex)
                 {
@@ -244,7 +254,15 @@ namespace EltaZa.LaunchMonitor
 
                     do
                     {
-                        result = await _socket.ReceiveAsync(buffer, CancellationToken.None);
+                        try
+                        {
+                            result = await _socket.ReceiveAsync(buffer, CancellationToken.None);
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Warning(ex, "Connection lost");
+                            result = new WebSocketReceiveResult(0, WebSocketMessageType.Close, true);
+                        }
                         ms.Write(buffer.Array, buffer.Offset, result.Count);
                     }
                     while (!result.EndOfMessage);
@@ -543,7 +561,7 @@ namespace EltaZa.LaunchMonitor
 
         private void UpdateConfiguration(ConfigurationId id, object value)
         {
-            if (_configuration.ContainsKey(id) && _configuration[id] != value)
+            if (_configuration.ContainsKey(id) && !Equals(_configuration[id], value))
             {
                 _configuration[id] = value;
 
@@ -785,7 +803,8 @@ namespace EltaZa.LaunchMonitor
             }
             catch (Exception ex)
             {
-                Log.Warning("Could not send Set Config message", ex);
+                Log.Warning(ex, "Could not send Set Config message");
+                throw;
             }
         }
 
@@ -804,7 +823,8 @@ namespace EltaZa.LaunchMonitor
             }
             catch (Exception ex)
             {
-                Log.Warning("Could not send Set Session message", ex);
+                Log.Warning(ex, "Could not send Set Session message");
+                throw;
             }
         }
 
@@ -823,7 +843,8 @@ namespace EltaZa.LaunchMonitor
             }
             catch (Exception ex)
             {
-                Log.Warning("Could not send Set Session message", ex);
+                Log.Warning(ex, "Could not send Set Session message");
+                throw;
             }
         }
 
@@ -842,7 +863,8 @@ namespace EltaZa.LaunchMonitor
             }
             catch (Exception ex)
             {
-                Log.Warning("Could not send Command Message", ex);
+                Log.Warning(ex, "Could not send Command Message");
+                throw;
             }
         }
 
@@ -924,7 +946,8 @@ namespace EltaZa.LaunchMonitor
             }
             catch (Exception ex)
             {
-                Log.Warning("Could not send Set Club message", ex);
+                Log.Warning(ex, "Could not send Set Club message");
+                throw;
             };
         }
 
@@ -945,7 +968,8 @@ namespace EltaZa.LaunchMonitor
             }
             catch (Exception ex)
             {
-                Log.Warning("Could not send Test message", ex);
+                Log.Warning(ex, "Could not send Test message");
+                throw;
             }
         }
 
@@ -1364,22 +1388,25 @@ namespace EltaZa.LaunchMonitor
             try
             {
                 
-                var httpClient = new HttpClient();
-                var accessToken = string.Format("Bearer {0}", Authentication.AccessToken);
-                var requestURI = string.Format("https://{0}/api/v1/shotPointCloud?id={1}", RestUrl, shotId);
-                httpClient.DefaultRequestHeaders.Add("Authorization", accessToken);
-                var someSTring = new StreamReader(await httpClient.GetStreamAsync(requestURI)).ReadToEnd();
-                var pointCloudPayload = JsonSerializer.Deserialize<PointCloudPayload>(someSTring, _options);
-                if (someSTring != "")
+                using (var httpClient = new HttpClient())
                 {
-                    pointCloudMessage = formatReceivedPointCloud(pointCloudPayload);
-                    Log.Information("Received Point Cloud: {0}", pointCloudMessage);
+                    var accessToken = string.Format("Bearer {0}", Authentication.AccessToken);
+                    var requestURI = string.Format("https://{0}/api/v1/shotPointCloud?id={1}", RestUrl, shotId);
+                    httpClient.DefaultRequestHeaders.Add("Authorization", accessToken);
+                    var someSTring = await httpClient.GetStringAsync(requestURI);
+                    var pointCloudPayload = JsonSerializer.Deserialize<PointCloudPayload>(someSTring, _options);
+                    if (someSTring != "")
+                    {
+                        pointCloudMessage = formatReceivedPointCloud(pointCloudPayload);
+                        Log.Information("Received Point Cloud: {0}", pointCloudMessage);
+                    }
                 }
                 
             }
             catch (Exception ex)
             {
-                Log.Error("Could not send GET PointCloud message", ex);
+                Log.Error(ex, "Could not send GET PointCloud message");
+                throw;
             }
             return pointCloudMessage;
         }
@@ -1419,7 +1446,8 @@ namespace EltaZa.LaunchMonitor
             }
             catch (Exception ex)
             {
-                Log.Error("Could not send GET shotVideo message", ex);
+                Log.Error(ex, "Could not send GET shotVideo message");
+                throw;
             }
             return stream;
         }
@@ -1557,8 +1585,7 @@ namespace EltaZa.LaunchMonitor
             {
                 Log.Error("Connection unresponsive, number of missed heartbeats has exceeded limit. Cleaning up socket");
                 StopHeartbeat();
-                CleanupSocket();
-                SetState(State.Disconnected);
+                _socket?.Abort();
             }
         }
 
@@ -1588,7 +1615,7 @@ namespace EltaZa.LaunchMonitor
             }
             catch (Exception ex)
             {
-                Log.Warning("Could not send heartbeat ping", ex);
+                Log.Warning(ex, "Could not send heartbeat ping");
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Security;
 using System.Runtime.Loader;
 using System.Threading.Tasks;
 using Xunit;
@@ -33,6 +35,15 @@ namespace EltaZa.LaunchMonitor.Tests
             await StandIn.Until(() => device.GetConfiguration(ConfigurationId.Club).Result.ToString() == (string)onDevice["club"]);
             Assert.Equal((string)onDevice["config"]["distanceUnits"], (await device.GetConfiguration(ConfigurationId.DistanceUnits)).ToString());
             await device.Disconnect();
+
+            if (usb || directIp)
+            {
+                // The device's own certificate is taken on its address alone, by one callback however often it connects
+                var accept = ServicePointManager.ServerCertificateValidationCallback;
+                Assert.Single(accept.GetInvocationList());
+                Assert.True(accept(WebRequest.CreateHttp("https://127.0.0.1/"), null, null, SslPolicyErrors.RemoteCertificateNameMismatch));
+                Assert.False(accept(WebRequest.CreateHttp("https://launch-api.example/"), null, null, SslPolicyErrors.RemoteCertificateNameMismatch));
+            }
         }
 
         [Fact]
@@ -106,6 +117,23 @@ namespace EltaZa.LaunchMonitor.Tests
             await Assert.ThrowsAsync<NotAuthorizedException>(() => refused.SetAllowBLEConnections(false));
             await refused.Disconnect();
             Assert.True((bool)(await StandIn.Device())["command"]["bleEnabled"]);
+        }
+
+        [Fact]
+        public async Task ADroppedConnectionEndsDisconnectedAndConnectsAgain()
+        {
+            // The heartbeat, which would find the loss too, waits longer than the test
+            var device = (await StandIn.SignedIn("all-groups")).UseDevice("fsg_1234");
+            device.SetHeartbeatInterval(60000);
+            await device.Connect();
+            await StandIn.Until(() => device.State == State.Ready);
+
+            await StandIn.Post("/stub/drop", "{}");
+            await StandIn.Until(() => device.State == State.Disconnected);
+
+            await device.Connect();
+            await StandIn.Until(() => device.State == State.Ready);
+            await device.Disconnect();
         }
 
         [Fact]

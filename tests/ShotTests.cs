@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Xunit;
@@ -116,8 +117,8 @@ namespace EltaZa.LaunchMonitor.Tests
             Assert.Equal("2026-05-04T10:11:12Z", pointCloud.Timestamp);
             Assert.Equal(new[] { (0, 1.5, -2.0, 0.25), (7, 3.0, 4.0, -5.5) }, pointCloud.Points.Select(p => (p.Offset, p.X, p.Y, p.Z)));
             Assert.Equal(new byte[] { 0, 42, 255, 7 }, video.ToArray());
-            Assert.Null((await device.GetPointCloud("no-such-shot")).Points);
-            Assert.Equal(0, (await device.GetShotVideo("no-such-shot")).Length);
+            await Assert.ThrowsAsync<HttpRequestException>(() => device.GetPointCloud("no-such-shot"));
+            await Assert.ThrowsAsync<HttpRequestException>(() => device.GetShotVideo("no-such-shot"));
             await device.Disconnect();
         }
 

@@ -54,6 +54,15 @@ class Device
         }
     }
 
+    // Ends every device socket with no close handshake, as a lost connection does
+    public void Drop()
+    {
+        foreach (var socket in _sockets.Keys)
+        {
+            socket.Abort();
+        }
+    }
+
     public async Task Serve(WebSocket socket)
     {
         var sendLock = new SemaphoreSlim(1, 1);

@@ -3,7 +3,8 @@
  * is on these machines. Started by stubs/run as `LaunchMonitor CERT.pem KEY.pem NAME...`:
  * - https://127.0.0.1:443: the sign-in (POST /api/v1/authenticate, accounts in accounts.json), a
  *   shot's point cloud and video (GET /api/v1/shotPointCloud?id=, /api/v1/shotVideo?id=), and the
- *   controls for tests and tries: GET /stub/device, POST /stub/heartbeat, POST /stub/shot.
+ *   controls for tests and tries: GET /stub/device, POST /stub/heartbeat, POST /stub/drop,
+ *   POST /stub/shot.
  * - wss://127.0.0.1:8443 (any path): the device socket, for tokens that its sign-in gave out.
  * - mDNS on the loopback interface: each NAME as an instance of _launchMonitor._tcp.local.
  * It prints one line for each request and each message it receives or sends.
@@ -103,6 +104,12 @@ app.MapGet("/stub/device", () => Results.Text(device.Describe().ToJsonString(), 
 app.MapPost("/stub/heartbeat", async (HttpRequest request) =>
 {
     device.AnswerHeartbeat = (bool)(await JsonNode.ParseAsync(request.Body))["answer"];
+    return Results.Ok();
+});
+
+app.MapPost("/stub/drop", () =>
+{
+    device.Drop();
     return Results.Ok();
 });
 
