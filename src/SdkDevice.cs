@@ -561,11 +561,11 @@ namespace EltaZa.LaunchMonitor
 
         private void UpdateConfiguration(ConfigurationId id, object value)
         {
-            if (_configuration.ContainsKey(id) && !Equals(_configuration[id], value))
+            if (_configuration.ContainsKey(id) && _configuration[id] != value)
             {
                 _configuration[id] = value;
 
-                if (value.GetType() == typeof(List<DataPoint>))
+                if (value?.GetType() == typeof(List<DataPoint>))
                 {
                     List<DataPoint> dataPoints = (List<DataPoint>)value;
                     value = "[" + string.Join(", ", dataPoints) + "]";
