@@ -948,7 +948,7 @@ namespace EltaZa.LaunchMonitor
             {
                 Log.Warning(ex, "Could not send Set Club message");
                 throw;
-            };
+            }
         }
 
         private async Task SendTest(string test)
@@ -1393,9 +1393,9 @@ namespace EltaZa.LaunchMonitor
                     var accessToken = string.Format("Bearer {0}", Authentication.AccessToken);
                     var requestURI = string.Format("https://{0}/api/v1/shotPointCloud?id={1}", RestUrl, shotId);
                     httpClient.DefaultRequestHeaders.Add("Authorization", accessToken);
-                    var someSTring = await httpClient.GetStringAsync(requestURI);
-                    var pointCloudPayload = JsonSerializer.Deserialize<PointCloudPayload>(someSTring, _options);
-                    if (someSTring != "")
+                    var pointCloudJson = await httpClient.GetStringAsync(requestURI);
+                    var pointCloudPayload = JsonSerializer.Deserialize<PointCloudPayload>(pointCloudJson, _options);
+                    if (pointCloudJson != "")
                     {
                         pointCloudMessage = formatReceivedPointCloud(pointCloudPayload);
                         Log.Information("Received Point Cloud: {0}", pointCloudMessage);
@@ -1412,7 +1412,7 @@ namespace EltaZa.LaunchMonitor
         }
         
         public PointCloud formatReceivedPointCloud(PointCloudPayload pointCloudPayload){
-            PointCloud PointCloud = new PointCloud();
+            PointCloud pointCloud = new PointCloud();
             List<PointCloudPoint> pointCloudPoints = new List<PointCloudPoint>();
             foreach(PointCloudPointMessage pts in pointCloudPayload.points){
                 PointCloudPoint pt = new PointCloudPoint(){
@@ -1423,9 +1423,9 @@ namespace EltaZa.LaunchMonitor
                 };
                 pointCloudPoints.Add(pt);
             }
-            PointCloud.Points = pointCloudPoints;
-            PointCloud.Timestamp = pointCloudPayload.timestamp;
-            return PointCloud;
+            pointCloud.Points = pointCloudPoints;
+            pointCloud.Timestamp = pointCloudPayload.timestamp;
+            return pointCloud;
         }
 
         public async Task<Stream> GetShotVideo(string shotId)

@@ -72,7 +72,7 @@ namespace EltaZa.LaunchMonitor
                     var connectUrl = String.Format("{0}:{1}", lmFromMdns + ".lm.launch-api.example", rport);
                     var restUrl = lmFromMdns + ".lm.launch-api.example";
                     var directIpAddress = String.Format("{0}:{1}", response.IPAddress, rport);
-                    var usbConnected = response.IPAddress == _usbDiscoveryIp ? true : false;
+                    var usbConnected = response.IPAddress == _usbDiscoveryIp;
 
 
                     // Responses that map to one id share a single device: later ones overwrite its
@@ -131,7 +131,7 @@ namespace EltaZa.LaunchMonitor
         {
             await DiscoverDevices();
 
-            return _devices.Select((KeyValuePair<string, SdkDevice> d) => d.Value).ToList();
+            return _devices.Select(d => d.Value).ToList();
         }
 
         public async Task<IDevice> FindDeviceAsync(string identifier)
