@@ -1384,7 +1384,7 @@ namespace EltaZa.LaunchMonitor
                 Log.Error("User accountId does not have permission to pull point cloud");
                 throw new NotAuthorizedException("User not authorized to access shot pointcloud");
             }
-            var pointCloudMessage = new PointCloud();
+            PointCloud pointCloudMessage;
             try
             {
                 
@@ -1395,11 +1395,8 @@ namespace EltaZa.LaunchMonitor
                     httpClient.DefaultRequestHeaders.Add("Authorization", accessToken);
                     var pointCloudJson = await httpClient.GetStringAsync(requestURI);
                     var pointCloudPayload = JsonSerializer.Deserialize<PointCloudPayload>(pointCloudJson, _options);
-                    if (pointCloudJson != "")
-                    {
-                        pointCloudMessage = formatReceivedPointCloud(pointCloudPayload);
-                        Log.Information("Received Point Cloud: {0}", pointCloudMessage);
-                    }
+                    pointCloudMessage = formatReceivedPointCloud(pointCloudPayload);
+                    Log.Information("Received Point Cloud: {0}", pointCloudMessage);
                 }
                 
             }
@@ -1435,7 +1432,7 @@ namespace EltaZa.LaunchMonitor
                 Log.Error("User accountId does not have permission to pull shot video");
                 throw new NotAuthorizedException("User not authorized to pull shot video");
             }
-            Stream stream = new MemoryStream();
+            Stream stream;
             try
             {
                 var httpClient = new HttpClient();
